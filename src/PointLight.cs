@@ -1,0 +1,66 @@
+using System;
+using Microsoft.Xna.Framework;
+using XSIXNARuntime;
+
+namespace Cubicle
+{
+    public class PointLight : Object
+    {
+        /// <summary>
+        /// Handed to the shader container; only this object is kept in step with position and
+        /// color.
+        /// </summary>
+        public  XSISASPointLight pl = new XSISASPointLight();
+
+        float intensity;
+        Vector4 color;
+
+        public PointLight(string name, Vector3 root, Vector4 color, float intensity)
+        {
+            this.name = name;
+            this.position =  root;
+            this.color = color;
+            this.intensity = intensity;
+        }
+
+
+        public override void  Update(double time, double framerate)
+        {
+            base.Update(time, framerate);
+
+            // W of 1 marks a point position rather than a direction.
+            pl.Position = new Vector4(position, 1);
+            // Runs after the curves in base.Update and overwrites pl.Color, so red, green, blue
+            // and alpha curves written to pl.Color do not survive Update; only intensity and
+            // position take effect.
+            pl.Color = color * intensity;
+        }
+        
+        // Checks if this pointlight has been a curve attached and calculates its value at the given time
+        public override void CheckCurves(double sceneTime, double framerate)
+        {
+            base.CheckCurves(sceneTime, framerate);
+            foreach (Curve o in curveList)
+            {
+                switch (o.name)
+                {
+                    case "red":
+                        pl.Color.X = o.CalculateCurve(sceneTime, framerate);
+                        break;
+                    case "green":
+                        pl.Color.Y = o.CalculateCurve(sceneTime, framerate);
+                        break;
+                    case "blue":
+                        pl.Color.Z = o.CalculateCurve(sceneTime, framerate);
+                        break;
+                    case "alpha":
+                        pl.Color.W = o.CalculateCurve(sceneTime, framerate);
+                        break;
+                    case "intensity":
+                        intensity = o.CalculateCurve(sceneTime, framerate);
+                        break;
+                }
+            }
+        }
+    }
+}
