@@ -160,6 +160,23 @@ namespace Cubicle
                 GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadiarLength),4));
             }
 
+    
+            // Backbuffer as target.
+            graphicsDevice.SetRenderTarget(0, null);
+		    graphicsDevice.DepthStencilBuffer = Demo.depthBufferDefault;
+            graphicsDevice.Clear(Color.Black);
+
+		
+		    // Draw fullscreen
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+
+            Color Fade = Color.White;
+            if (Demo.Song.Position.Bar < 8)
+                Fade = new Color(new Vector3(Demo.Song.Position.Seconds / 15f));
+            spriteBatch.Draw(Demo.RtFull[5].GetTexture(), Demo.outputRectangle,Fade);
+
+		    spriteBatch.End();
+
             // Title screen
             Color Fadetitle = Color.White;
             if (Demo.Song.Position.Bar >= 4 && Demo.Song.Position.Bar < 8)
@@ -180,28 +197,9 @@ namespace Cubicle
                 // times the width factor.
                 spriteBatch.Draw(title, titlePos, null, Fadetitle, 0, titleOrigin / 2, (0.8f + (Demo.Song.Position.Seconds - 7.5f) / 75 * 2) * faktor, SpriteEffects.None,
                     0f);
-                // The title is drawn while no render target is set, then the backbuffer is cleared
-                // right after.
+                // Drawn over the final full-screen image in the back buffer.
                 spriteBatch.End();
             }
-
-
-    
-            // Backbuffer as target.
-            graphicsDevice.SetRenderTarget(0, null);
-		    graphicsDevice.DepthStencilBuffer = Demo.depthBufferDefault;
-            graphicsDevice.Clear(Color.Black);
-
-		
-		    // Draw fullscreen
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
-
-            Color Fade = Color.White;
-            if (Demo.Song.Position.Bar < 8)
-                Fade = new Color(new Vector3(Demo.Song.Position.Seconds / 15f));
-            spriteBatch.Draw(Demo.RtFull[5].GetTexture(), Demo.outputRectangle,Fade);
-
-		    spriteBatch.End();
             
 			
 

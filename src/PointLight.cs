@@ -30,9 +30,6 @@ namespace Cubicle
 
             // W of 1 marks a point position rather than a direction.
             pl.Position = new Vector4(position, 1);
-            // Runs after the curves in base.Update and overwrites pl.Color, so red, green, blue
-            // and alpha curves written to pl.Color do not survive Update; only intensity and
-            // position take effect.
             pl.Color = color * intensity;
         }
         
@@ -45,16 +42,16 @@ namespace Cubicle
                 switch (o.name)
                 {
                     case "red":
-                        pl.Color.X = o.CalculateCurve(sceneTime, framerate);
+                        color.X = o.CalculateCurve(sceneTime, framerate);
                         break;
                     case "green":
-                        pl.Color.Y = o.CalculateCurve(sceneTime, framerate);
+                        color.Y = o.CalculateCurve(sceneTime, framerate);
                         break;
                     case "blue":
-                        pl.Color.Z = o.CalculateCurve(sceneTime, framerate);
+                        color.Z = o.CalculateCurve(sceneTime, framerate);
                         break;
                     case "alpha":
-                        pl.Color.W = o.CalculateCurve(sceneTime, framerate);
+                        color.W = o.CalculateCurve(sceneTime, framerate);
                         break;
                     case "intensity":
                         intensity = o.CalculateCurve(sceneTime, framerate);
