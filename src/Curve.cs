@@ -26,8 +26,8 @@ namespace Cubicle
         {
             double frame = seconds * framerate;
             int last = keys.GetLength(0) - 1;
-            double first = keys[0, 0], end = keys[last, 0], length = end - first;
             if (last == 0) return keys[0, 1];
+            double first = keys[0, 0], end = keys[last, 0], length = end - first;
             if (frame < first || frame > end)
             {
                 switch (extrapolation)

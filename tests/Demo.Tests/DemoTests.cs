@@ -17,7 +17,7 @@ namespace Cubicle.Tests
             protected override void Update(GameTime gameTime) { Exit(); }
         }
 
-        internal static Demo Loaded()
+        static Demo Loaded()
         {
             Demo demo = new LoadedDemo();
             demo.Run();
