@@ -19,7 +19,7 @@ namespace Cubicle
 		/// Title image drawn between bars 4 and 8.
 		/// </summary>
 		private Texture2D title;
-        private float RadiarLength;
+        private float RadialLength;
         private int lastBeat;
 
 		public FirstScene(double start, double end, GraphicsDevice graphicsDevice, ContentManager content)
@@ -36,7 +36,7 @@ namespace Cubicle
 			time = time - (float)Start;
 			// Fog depth swings between 170 and 230, further than the ScifiRoom scene.
 			fogDepth = ((float)Math.Sin((time) * 4)) * 30 + 200;
-            RadiarLength = Math.Abs((float)Math.Sin((time) * 2));
+            RadialLength = Math.Abs((float)Math.Sin((time) * 2));
             
 
 			Demo.g_sample_rad = 0.1f;
@@ -142,7 +142,7 @@ namespace Cubicle
 		    graphicsDevice.DepthStencilBuffer = Demo.depthBufferFull;
             graphicsDevice.Clear(Color.White);
 
-            // A length of zero gives no radial streaks in this scene, although RadiarLength is
+            // A length of zero gives no radial streaks in this scene, although RadialLength is
             // still updated.
             RadialBlur(Demo.RtFull[1].GetTexture(), 0.0f);
             
@@ -155,9 +155,9 @@ namespace Cubicle
             if (Demo.Song.Position.Bar >= 8)
             {
                 graphicsDevice.SetRenderTarget(0, null);
-                // After bar 8 the blur strength is sin(RadiarLength)^4; RadiarLength stays in
+                // After bar 8 the blur strength is sin(RadialLength)^4; RadialLength stays in
                 // 0..1, so this stays below about 0.51.
-                GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadiarLength),4));
+                GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadialLength),4));
             }
 
     

@@ -14,7 +14,7 @@ namespace Cubicle
     {
         private LinkedList<XSIScene> xsiScenes = new LinkedList<XSIScene>();
         float fogDepth = 100f;
-        private float RadiarLength;
+        private float RadialLength;
         private int lastBeat;
 
         public ScifiRoomScene(double start, double end, GraphicsDevice graphicsDevice, ContentManager content)
@@ -30,7 +30,7 @@ namespace Cubicle
             // Fog depth swings between 100 and 160 with scene time.
             fogDepth = ((float)Math.Sin((time) * 4)) * 30 + 130;
             // Ranges 0..1 and is doubled when handed to RadialBlur.
-            RadiarLength = Math.Abs((float)Math.Sin((time) * 2));
+            RadialLength = Math.Abs((float)Math.Sin((time) * 2));
             
 
             // These SSAO settings are global and are written every frame, so the last scene
@@ -141,7 +141,7 @@ namespace Cubicle
 
             // RtFull[1] is read here after it was rewritten by the composite, not the first colour
             // pass.
-            RadialBlur(Demo.RtFull[1].GetTexture(), RadiarLength * 2);
+            RadialBlur(Demo.RtFull[1].GetTexture(), RadialLength * 2);
 
             // Blur out first part of song
             if (Demo.Song.Position.Bar < 8)
@@ -154,7 +154,7 @@ namespace Cubicle
             if (Demo.Song.Position.Bar >= 8)
             {
                 graphicsDevice.SetRenderTarget(0, null);
-                GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadiarLength), 4));
+                GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadialLength), 4));
             }
                 
 	        // Backbuffer as target.

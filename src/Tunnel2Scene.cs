@@ -14,7 +14,7 @@ namespace Cubicle
   /// </summary>
   public class Tunnel2Scene : Scene
   {
-    private float RadiarLength;
+    private float RadialLength;
     private int lastBeat;
 
     LinkedList<XSIScene> xsiScenes = new LinkedList<XSIScene>();
@@ -41,7 +41,7 @@ namespace Cubicle
       time = time - (float)Start;
       // Fog depth swings slowly between 140 and 160.
       fogDepth = ((float)Math.Sin(time) * 10 + 150);
-      RadiarLength = (float)(Math.Abs(Math.Sin(time * 2)));
+      RadialLength = (float)(Math.Abs(Math.Sin(time * 2)));
 
 
       Demo.g_sample_rad = 0.2f;
@@ -173,12 +173,12 @@ namespace Cubicle
       graphicsDevice.DepthStencilBuffer = Demo.depthBufferFull;
       graphicsDevice.Clear(Color.White);
 
-      RadialBlur(Demo.RtFull[1].GetTexture(), RadiarLength);
+      RadialBlur(Demo.RtFull[1].GetTexture(), RadialLength);
 
       graphicsDevice.SetRenderTarget(0, null);
       // Blur strength is sin(len)^8, which peaks near 0.25 and so stays lighter than in the first
       // tunnel.
-      GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadiarLength), 8));
+      GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadialLength), 8));
 
       graphicsDevice.SetRenderTarget(0, null);
       graphicsDevice.DepthStencilBuffer = Demo.depthBufferDefault;

@@ -14,7 +14,7 @@ namespace Cubicle
   /// </summary>
   public class TunnelScene : Scene
   {
-    private float RadiarLength;
+    private float RadialLength;
     private int lastBeat;
 
     LinkedList<XSIScene> xsiScenes = new LinkedList<XSIScene>();
@@ -38,7 +38,7 @@ namespace Cubicle
       // Fog depth swings between 130 and 170, about 1.3 cycles per second.
       fogDepth = ((float)Math.Sin(time*8) * 20 + 150);
       // Radial blur length stays in the range 0 to 1.
-      RadiarLength = (float)(Math.Abs(Math.Sin(time * 2)));
+      RadialLength = (float)(Math.Abs(Math.Sin(time * 2)));
 
 
       Demo.g_sample_rad = 0.8f;
@@ -138,11 +138,11 @@ namespace Cubicle
       graphicsDevice.DepthStencilBuffer = Demo.depthBufferFull;
       graphicsDevice.Clear(Color.White);
 
-      RadialBlur(Demo.RtFull[1].GetTexture(), RadiarLength);
+      RadialBlur(Demo.RtFull[1].GetTexture(), RadialLength);
 
       graphicsDevice.SetRenderTarget(0, null);
       // Blur strength is sin(len)^4. Since len is at most 1, that is at most about 0.50.
-      GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadiarLength), 4) );
+      GaussianBlur(Demo.RtFull[5].GetTexture(), Demo.RtFull[5], Demo.RtFull[7], Demo.depthBufferFull, (float)Math.Pow(Math.Sin(RadialLength), 4) );
 
       graphicsDevice.SetRenderTarget(0, null);
       graphicsDevice.DepthStencilBuffer = Demo.depthBufferDefault;
