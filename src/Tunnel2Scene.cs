@@ -23,12 +23,12 @@ namespace Cubicle
     public Tunnel2Scene(double start, double end, GraphicsDevice graphicsDevice, ContentManager content)
       : base(start, end, graphicsDevice, content)
     {
-      XmlDocument a = content.Load<XmlDocument>("Levels/Pallo3");
+      XmlDocument document = content.Load<XmlDocument>("Levels/Pallo3");
       // Each scene's window (0 to 5000) covers the whole scene, so visibility is controlled only
       // through Hide.
-      xsiScenes.AddLast(new XSIScene(a, 0, 5000, content));
-      a = content.Load<XmlDocument>("Levels/Pallo4");
-      xsiScenes.AddLast(new XSIScene(a, 0, 5000, content));
+      xsiScenes.AddLast(new XSIScene(document, 0, 5000, content));
+      document = content.Load<XmlDocument>("Levels/Pallo4");
+      xsiScenes.AddLast(new XSIScene(document, 0, 5000, content));
     }
 
     /// <summary>

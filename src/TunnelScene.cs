@@ -23,8 +23,8 @@ namespace Cubicle
     public TunnelScene(double start, double end, GraphicsDevice graphicsDevice, ContentManager content)
       : base(start, end, graphicsDevice, content)
     {
-      XmlDocument a = content.Load<XmlDocument>("Levels/Tunnel1");
-      xsiScenes.AddLast(new XSIScene(a, 0, 5000, content));
+      XmlDocument document = content.Load<XmlDocument>("Levels/Tunnel1");
+      xsiScenes.AddLast(new XSIScene(document, 0, 5000, content));
     }
 
     /// <summary>
