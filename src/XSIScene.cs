@@ -192,9 +192,9 @@ namespace Cubicle
         Vector3 rotation = getVector3(node, "rot");
         Vector3 scale = getVector3(node, "scl");
 
-        List<string> polymeshconnectionList = GetTechnique(node);
+        List<string> meshTechniques = GetMeshTechniques(node);
 
-        model = new CustomModel(uri, "default_animation", content,polymeshconnectionList, false, 1f);
+        model = new CustomModel(uri, "default_animation", content,meshTechniques, false, 1f);
 
         model.Position = position;
         model.Rotation = rotation;
@@ -203,14 +203,14 @@ namespace Cubicle
       }
       return model;
     }
-    private string GetMeshTechniques(XmlNode node)
+    private string GetMeshTechnique(XmlNode node)
     {
-      string polymeshconnection=null;
-      XmlNode polymeshtechnique = node.SelectSingleNode("technique");
-      if (polymeshtechnique != null) { polymeshconnection = polymeshtechnique.InnerText; }
-      return polymeshconnection;
+      string technique=null;
+      XmlNode techniqueNode = node.SelectSingleNode("technique");
+      if (techniqueNode != null) { technique = techniqueNode.InnerText; }
+      return technique;
     }
-    private List<string> GetTechnique(XmlNode node)
+    private List<string> GetMeshTechniques(XmlNode node)
     {
       List<string> techniqueList = new List<string>();
       XmlNodeList polymeshes = node.SelectNodes("polymsh");
@@ -225,7 +225,7 @@ namespace Cubicle
         }
         else
         {
-          techniqueList.Add(GetMeshTechniques(n));
+          techniqueList.Add(GetMeshTechnique(n));
         }
       }
       
