@@ -296,7 +296,7 @@ namespace Cubicle
               for (int k = 0; k < values.Length; k++)
               {
                 String value = values[k];
-                keyvalues[j, k] = (float)Convert.ToSingle(value, provider);
+                keyvalues[j, k] = Convert.ToSingle(value, provider);
               }
             }
           }
