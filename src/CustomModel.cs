@@ -138,7 +138,7 @@ namespace Cubicle
                 {
                     // Skinned is chosen only when no technique is requested at all; any requested
                     // technique wins over skinning.
-                    if (meshTechniqueOverride == null && hasSkinning != false && effect.Techniques["Skinned"]!=null)
+                    if (meshTechniqueOverride == null && hasSkinning && effect.Techniques["Skinned"]!=null)
                         effect.CurrentTechnique = effect.Techniques["Skinned"];
                     else if (meshTechniqueOverride!= null && effect.Techniques[meshTechniqueOverride] != null)
                     {
@@ -157,8 +157,7 @@ namespace Cubicle
 
                     if (hasSkinning && effect.Parameters["Bones"] != null)
                     {
-                        if (hasSkinning)
-                            effect.Parameters["Bones"].SetValue(boneTransforms);
+                        effect.Parameters["Bones"].SetValue(boneTransforms);
                     }
 
                     foreach (EffectParameter parameter in effect.Parameters) {
