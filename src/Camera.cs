@@ -14,12 +14,12 @@ namespace Cubicle
         public float Fov;       // field of view (cone angle) in degrees
         public float AspectRatio;
 
-        public Camera(string name, Vector3 position, Vector3 rotation, Object camera, Object interest, float roll, float fov, float aspectRatio) {
+        public Camera(string name, Vector3 position, Vector3 rotation, Object viewPoint, Object interest, float roll, float fov, float aspectRatio) {
             this.name = name;
             this.position = position;
             this.rotation = rotation;
             this.Interest = interest;
-            this.ViewPoint = camera;
+            this.ViewPoint = viewPoint;
             this.Fov = fov;
             this.AspectRatio=aspectRatio;
             this.Roll = roll;

@@ -15,10 +15,10 @@ namespace Cubicle
         float intensity;
         Vector4 color;
 
-        public PointLight(string name, Vector3 root, Vector4 color, float intensity)
+        public PointLight(string name, Vector3 position, Vector4 color, float intensity)
         {
             this.name = name;
-            this.position =  root;
+            this.position =  position;
             this.color = color;
             this.intensity = intensity;
         }
