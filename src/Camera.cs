@@ -70,12 +70,12 @@ namespace Cubicle
         public override void CheckCurves(double sceneTime, double framerate)
         {
             base.CheckCurves(sceneTime, framerate);
-            foreach (Curve o in curveList)
+            foreach (Curve curve in curveList)
             {
-                switch (o.name)
+                switch (curve.name)
                 {
                     case "fov":
-                        Fov = o.CalculateCurve(sceneTime, framerate);
+                        Fov = curve.CalculateCurve(sceneTime, framerate);
                         // Clamped to 1..179 degrees because a perspective projection needs an
                         // angle strictly between 0 and 180; a curve reaching 180 or 0 would
                         // otherwise make CreatePerspectiveFieldOfView throw.
@@ -89,7 +89,7 @@ namespace Cubicle
                         }
                         break;
                     case "roll":
-                        Roll = o.CalculateCurve(sceneTime, framerate);
+                        Roll = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     
                 }

@@ -86,41 +86,41 @@ namespace Cubicle
         {
             // Position and scale curves are taken as given, but rotation curves are treated as
             // degrees.
-            foreach (Curve o in curveList)
+            foreach (Curve curve in curveList)
             {
-                switch (o.name)
+                switch (curve.name)
                 {
                     case "posx":
-                        position.X = o.CalculateCurve(sceneTime, framerate);
+                        position.X = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "posy":
-                        position.Y = o.CalculateCurve(sceneTime, framerate);
+                        position.Y = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "posz":
-                        position.Z = o.CalculateCurve(sceneTime, framerate);
+                        position.Z = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "rotx":
-                        float val = o.CalculateCurve(sceneTime, framerate);
+                        float val = curve.CalculateCurve(sceneTime, framerate);
                         Demo.Output += "  :" + val;
                         // Degrees to radians: a curve value of 90 gives 90/180*Pi = Pi/2.
                         rotation.X = val/180 * MathHelper.Pi;
                         break;
                     case "roty":
-                        val = o.CalculateCurve(sceneTime, framerate);
+                        val = curve.CalculateCurve(sceneTime, framerate);
                         rotation.Y = val /180 * MathHelper.Pi;
                         break;
                     case "rotz":
-                        val = o.CalculateCurve(sceneTime, framerate);
+                        val = curve.CalculateCurve(sceneTime, framerate);
                         rotation.Z = val /180 * MathHelper.Pi;
                         break;
                     case "sclx":
-                        scale.X = o.CalculateCurve(sceneTime, framerate);
+                        scale.X = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "scly":
-                        scale.Y = o.CalculateCurve(sceneTime, framerate);
+                        scale.Y = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "sclz":
-                        scale.Z = o.CalculateCurve(sceneTime, framerate);
+                        scale.Z = curve.CalculateCurve(sceneTime, framerate);
                         break;
                 }
               

@@ -37,24 +37,24 @@ namespace Cubicle
         public override void CheckCurves(double sceneTime, double framerate)
         {
             base.CheckCurves(sceneTime, framerate);
-            foreach (Curve o in curveList)
+            foreach (Curve curve in curveList)
             {
-                switch (o.name)
+                switch (curve.name)
                 {
                     case "red":
-                        color.X = o.CalculateCurve(sceneTime, framerate);
+                        color.X = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "green":
-                        color.Y = o.CalculateCurve(sceneTime, framerate);
+                        color.Y = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "blue":
-                        color.Z = o.CalculateCurve(sceneTime, framerate);
+                        color.Z = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "alpha":
-                        color.W = o.CalculateCurve(sceneTime, framerate);
+                        color.W = curve.CalculateCurve(sceneTime, framerate);
                         break;
                     case "intensity":
-                        intensity = o.CalculateCurve(sceneTime, framerate);
+                        intensity = curve.CalculateCurve(sceneTime, framerate);
                         break;
                 }
             }
